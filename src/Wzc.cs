@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Runtime.InteropServices;
-using ConnectionManager;
+using static WelnoLin.ConnectionManager;
 using WelnoLin.WzcStructs;
 using Microsoft.Win32;
 
@@ -440,7 +440,7 @@ namespace WelnoLin
         /// </remarks>
         public IPAddress GetCurrentIPAddress()
         {
-            List<DetailedConnectionStatus> connectionList = ConnectionManager.ConnectionManager.GetConnectionList();
+            List<DetailedConnectionStatus> connectionList = ConnectionManager.GetConnectionList();
             foreach (var status in connectionList)
             {
                 // Matching is by exact adapter name; the first matching status wins.
