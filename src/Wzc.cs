@@ -132,11 +132,11 @@ namespace WelnoLin
 		public static void SetPopupNotifications(bool enable)
 		{
 			// Renaming the Dll value with a leading underscore keeps the driver from loading at
-			// next start, which suppresses the pop-ups; enable=true writes the underscored name.
+			// next start, which suppresses the pop-ups; enable=false writes the underscored name.
 			RegistryKey ethmanKey = Registry.LocalMachine.CreateSubKey("Drivers\\BuiltIn\\Ethman");
 			if (ethmanKey != null)
 			{
-                ethmanKey.SetValue("Dll", string.Format("{0}{1}", enable ? "_" : "", "ethman.dll"));
+                ethmanKey.SetValue("Dll", string.Format("{0}{1}", enable ? "" : "_", "ethman.dll"));
 			}
 		}
 

@@ -163,12 +163,12 @@ namespace WelnoLin.WzcStructs
                 Marshal.WriteInt32(pNetworks, 0, networks.Length);
                 // The second header word is written as zero.
                 Marshal.WriteInt32(pNetworks, 4, 0);
-                pNetworks = (IntPtr)(pNetworks.ToInt32() + 8);
+                pNetworks = (IntPtr)(pNetworks.ToInt64() + 8);
                 for (int i = 0; i < networks.Length; ++i)
                 {
                     RawWlanConfig network = networks[i];
                     Marshal.StructureToPtr(network, pNetworks, false);
-                    pNetworks = (IntPtr)(pNetworks.ToInt32() + Marshal.SizeOf(typeof(RawWlanConfig)));
+                    pNetworks = (IntPtr)(pNetworks.ToInt64() + Marshal.SizeOf(typeof(RawWlanConfig)));
                 }
             }
         }
