@@ -254,6 +254,7 @@ namespace WelnoLin
 		}
 
 		// http://msdn.microsoft.com/en-us/library/aa929282.aspx
+		[StructLayout(LayoutKind.Sequential)]
 		internal class RawDetailedConnectionStatus
 		{
 			/// <summary>

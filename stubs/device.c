@@ -6,6 +6,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <arpa/inet.h>
 #include <sys/mman.h>
 #include "device.h"
 
@@ -129,6 +130,21 @@ static void read_network(Device *device, char *line)
 	}
 }
 
+/* A GUID as text, "{...}", into the layout of a .NET Guid: three little-endian numbers, then 8 bytes. */
+static void read_guid(uint8_t *guid, const char *text)
+{
+	struct
+	{
+		uint32_t data1;
+		uint16_t data2, data3;
+		uint8_t data4[8];
+	} value = {0};
+	sscanf(text, "{%8x-%4hx-%4hx-%2hhx%2hhx-%2hhx%2hhx%2hhx%2hhx%2hhx%2hhx}", &value.data1, &value.data2,
+		&value.data3, &value.data4[0], &value.data4[1], &value.data4[2], &value.data4[3], &value.data4[4],
+		&value.data4[5], &value.data4[6], &value.data4[7]);
+	memcpy(guid, &value, 16);
+}
+
 static void read_settings(Device *device, int networksOnly)
 {
 	FILE *file = fopen(device->path, "r");
@@ -149,6 +165,14 @@ static void read_settings(Device *device, int networksOnly)
 			device->hasInterface = 1;
 			snprintf(device->interfaceName, sizeof(device->interfaceName), "%s", item);
 			copy_rest(device->description, sizeof(device->description), line);
+		}
+		else if (!strcmp(item, "address"))
+			inet_pton(AF_INET, next_word(&line) ?: "", &device->address);
+		else if (!strcmp(item, "destination") && device->destinationCount < DEVICE_MAX)
+		{
+			Destination *destination = &device->destinations[device->destinationCount++];
+			snprintf(destination->name, sizeof(destination->name), "%s", next_word(&line) ?: "");
+			read_guid(destination->guid, next_word(&line) ?: "");
 		}
 		else if (!strcmp(item, "timers"))
 			sscanf(line, "%u %u", &device->rescanTimeout, &device->scanTime);
@@ -179,6 +203,7 @@ Device *device_get(void)
 	if (device.path[0] && !strcmp(device.path, path))
 		return &device;
 	low_free(device.interfaceList);
+	low_free(device.addressBlock);
 	memset(&device, 0, sizeof(device));
 	snprintf(device.path, sizeof(device.path), "%s", path);
 	device.associated = -1;

@@ -78,6 +78,33 @@ typedef struct RadioDeviceDescription
 	int32_t dwState, dwDesired, DeviceType;
 } RadioDeviceDescription;
 
+typedef struct
+{
+	uint32_t size, params, flags, priority;
+	int32_t exclusive, disabled;
+	uint8_t destNet[16];
+	void *handle;
+	uint32_t msg;
+	int32_t lParam;
+	uint32_t maxCost, minRcvBw, maxConnLatency;
+} ConnectionInfo;
+
+typedef struct
+{
+	int16_t year, month, dayOfWeek, day, hour, minute, second, milliseconds;
+} SystemTime;
+
+typedef struct DetailedConnectionStatus
+{
+	struct DetailedConnectionStatus *next;
+	uint32_t version, params, connectionType, connectionSubtype, flags, secure;
+	uint8_t destinationNetwork[16], sourceNetwork[16];
+	uint16_t *description, *adapterName;
+	uint32_t status;
+	SystemTime lastConnectionTime;
+	uint32_t signalQuality, ipAddressPointer;
+} DetailedConnectionStatus;
+
 /* A nearby network: the key is the key material that the access point expects. */
 typedef struct
 {
@@ -100,6 +127,14 @@ typedef struct
 	uint8_t guid[16];
 } Destination;
 
+/* A connection that the Connection Manager established: its handle is its index plus one. */
+typedef struct
+{
+	uint8_t destination[16];
+	uint32_t status;
+	int released;
+} Connection;
+
 typedef struct
 {
 	char path[4096];
@@ -114,8 +149,10 @@ typedef struct
 	int destinationCount;
 	RawWlanConfig preferred[DEVICE_MAX];
 	int preferredCount;
+	Connection connections[DEVICE_MAX];
+	int connectionCount;
 	int associated;
-	void *interfaceList;
+	void *interfaceList, *addressBlock;
 } Device;
 
 /* The device as the settings file describes it, read afresh when STANDIN_DEVICE names another file. */
