@@ -64,7 +64,6 @@ int32_t ConnMgrEstablishConnectionSync(const ConnectionInfo *info, void **handle
 	for (int i = 0; i < device->destinationCount; i++)
 		if (!memcmp(device->destinations[i].guid, info->destNet, 16))
 			connection->status = CONNMGR_STATUS_CONNECTED;
-	connection->released = 0;
 	*handle = (void *) (uintptr_t) device->connectionCount;
 	*status = connection->status;
 	return S_OK;
