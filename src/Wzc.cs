@@ -185,10 +185,10 @@ namespace WelnoLin
 					{
 						// Clone detaches each entry from native memory that is released in the
 						// finally block below.
-						_nearbyNetworks[i] = networks[i].Clone();
+						networks[i] = networks[i].Clone();
 					}
 
-					// This copy overwrites the clones made just above with the uncloned entries.
+					// Only the clones reach the cached list.
 					Array.Copy(networks, _nearbyNetworks, networks.Length);
 
 					// Get the preferred networks

@@ -99,6 +99,10 @@ uint32_t WZCQueryInterface(const uint16_t *server, uint32_t flags, RawInterfaceE
 		nearby[n].rssi = network->rssi;
 		nearby[n].infrastructureMode = network->infrastructureMode;
 		nearby[n].authenticationMode = network->authenticationMode;
+		// The SSID element of the network's beacon, in a block of its own.
+		uint8_t element[34] = {0, (uint8_t) nearby[n].ssidLength};
+		memcpy(element + 2, network->ssid, nearby[n].ssidLength);
+		nearby[n].networkData = low_data(element, nearby[n].ssidLength + 2);
 	}
 	entry->description = wide_copy(low_alloc(wide_size(device->description)), device->description);
 	entry->nearbyNetworks = network_list(nearby, device->networkCount);
@@ -166,6 +170,13 @@ void WZCDeleteIntfObj(RawInterfaceEntry *entry)
 	low_free(entry->description);
 	low_free(entry->ssid.pointer);
 	low_free(entry->bssid.pointer);
+	if (entry->nearbyNetworks.pointer != NULL)
+	{
+		int32_t count;
+		memcpy(&count, entry->nearbyNetworks.pointer, sizeof(count));
+		for (int n = 0; n < count; n++)
+			low_free(((RawWlanConfig *) (entry->nearbyNetworks.pointer + 8))[n].networkData.pointer);
+	}
 	low_free(entry->nearbyNetworks.pointer);
 	low_free(entry->preferredNetworks.pointer);
 	low_free(entry->controlData.pointer);

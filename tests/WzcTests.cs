@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Win32;
 using WelnoLin.WzcStructs;
 using Xunit;
@@ -56,6 +57,9 @@ namespace WelnoLin.Tests
 			Assert.Equal(AuthenticationMode.WPA2PSK, wzc.NearbyNetworks[1].AuthenticationMode);
 			Assert.Equal(WepStatus.AES, wzc.NearbyNetworks[1].WepStatus);
 			Assert.Equal(InfrastructureMode.Infrastructure, wzc.NearbyNetworks[1].InfrastructureMode);
+			object networkData = typeof(RawWlanConfig).GetField("_networkData", BindingFlags.NonPublic | BindingFlags.Instance)
+				.GetValue(wzc.NearbyNetworks[1]);
+			Assert.Equal(new byte[] {0, 4, (byte) 'I', (byte) 'E', (byte) 'E', (byte) 'E'}, ((RawData) networkData).Data);
 			Assert.Empty(wzc.PreferredNetworks);
 			Assert.Equal("", wzc.ConnectedWlanConfig.Name);
 			Assert.True(wzc.ConnectedWlanConfig.MacAddress.IsEmpty);
