@@ -261,8 +261,7 @@ namespace WelnoLin
 				return false;
 			}
 
-			// Equality uses name and MAC, but GetHashCode uses object identity, so two equal
-			// networks can still land in different hash buckets.
+			// Equality uses name and MAC; GetHashCode uses the MAC, so equal networks hash alike.
 			if (wlanSettings2.Name == Name &&
 				_macAddress.Equals(wlanSettings2.MacAddress))
 			{
@@ -273,7 +272,7 @@ namespace WelnoLin
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return _macAddress.GetHashCode();
 		}
 
 		public static string GetUniqueKey(KnownNetwork network)

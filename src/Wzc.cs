@@ -137,6 +137,7 @@ namespace WelnoLin
 			if (ethmanKey != null)
 			{
                 ethmanKey.SetValue("Dll", string.Format("{0}{1}", enable ? "" : "_", "ethman.dll"));
+				ethmanKey.Close();
 			}
 		}
 
