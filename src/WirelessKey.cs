@@ -20,13 +20,13 @@ namespace WelnoLin
 			_wirelessKeyType = wirelessKeyType;
 			switch (wirelessKeyType)
 			{
-				case WirelessKeyType.None: // None
+				case WirelessKeyType.None:
 					_keyData = new byte[0];
 					break;
-				case WirelessKeyType.WEPASCII: // WEPASCII
+				case WirelessKeyType.WEPASCII:
 					_keyData = Encoding.ASCII.GetBytes(keyString);
 					break;
-				case WirelessKeyType.WEPHex: // WEPHex
+				case WirelessKeyType.WEPHex:
 					{
 						// Two hex digits per byte: "0A1B2C3D4E" gives five bytes.
 						_keyData = new byte[keyString.Length >> 1];
@@ -36,7 +36,7 @@ namespace WelnoLin
 						}
 						break;
 					}
-				case WirelessKeyType.WPA: // WPA
+				case WirelessKeyType.WPA:
 					// WPA keys use the platform's default encoding while WEP ASCII keys use ASCII;
 					// ToString must decode each with the matching encoding.
 					_keyData = Encoding.Default.GetBytes(keyString);
@@ -63,14 +63,14 @@ namespace WelnoLin
 			int keystringLength = keyString.Length;
 			switch (wirelessKeyType)
 			{
-				case WirelessKeyType.None: // None
+				case WirelessKeyType.None:
 					if (keyString != "")
 					{
 						result = "Key string must be empty";
 						return false;
 					}
 					break;
-				case WirelessKeyType.WEPASCII: // WEPASCII
+				case WirelessKeyType.WEPASCII:
 					// Five or thirteen ASCII characters give 40- or 104-bit WEP keys, but any
 					// length from 5 to 13 is accepted here.
 					if (keystringLength < 5 || keystringLength > 13)
@@ -79,7 +79,7 @@ namespace WelnoLin
 						return false;
 					}
 					break;
-				case WirelessKeyType.WEPHex: // WEPHex
+				case WirelessKeyType.WEPHex:
 					// Requires an even length so that every byte gets two digits.
 					bool flag = keystringLength >= 10 && keystringLength <= 26 && keystringLength%2 == 0;
 					if (flag)
@@ -101,7 +101,7 @@ namespace WelnoLin
 						return false;
 					}
 					break;
-				case WirelessKeyType.WPA: // WPA
+				case WirelessKeyType.WPA:
 					if (keystringLength < 8 || keystringLength > 63)
 					{
 						result = "8 to 63 characters expected";
@@ -119,7 +119,7 @@ namespace WelnoLin
 		{
 			switch (_wirelessKeyType)
 			{
-				case WirelessKeyType.WEPASCII: // WEPASCII
+				case WirelessKeyType.WEPASCII:
 					return Encoding.ASCII.GetString(_keyData, 0, _keyData.Length);
 				case WirelessKeyType.WEPHex:
 					{
@@ -130,7 +130,7 @@ namespace WelnoLin
 						}
 						return result.ToString();
 					}
-				case WirelessKeyType.WPA: // WPA
+				case WirelessKeyType.WPA:
 					return Encoding.Default.GetString(_keyData, 0, _keyData.Length);
 
 				default:
