@@ -363,15 +363,15 @@ namespace WelnoLin
 		[DllImport("ws2.dll", EntryPoint = "WSAAddressToString", SetLastError = true)]
 		internal static extern int WSAAddressToString(uint lpsaAddress, uint dwAddressLength, IntPtr lpProtocolInfo, StringBuilder lpszAddressString, ref uint lpdwAddressStringLength);
 		
-		private static IPAddress GetIPAddress(uint intPtr)
+		private static IPAddress GetIPAddress(uint ipAddressPointer)
 		{
 			// A null address pointer is reported as IPAddress.Loopback and not as null.
-			if (intPtr == (IntPtr.Zero).ToInt32())
+			if (ipAddressPointer == (IntPtr.Zero).ToInt32())
 				return IPAddress.Loopback;
 
 			// Skips 4 bytes at the start of the pointed-to block to reach the socket address that
 			// follows.
-			uint pointer = intPtr + 4;
+			uint pointer = ipAddressPointer + 4;
 			StringBuilder stringbuilder = new StringBuilder(250);
 			uint capacity = (uint)stringbuilder.Capacity;
 

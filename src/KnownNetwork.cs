@@ -255,15 +255,15 @@ namespace WelnoLin
 
 		public override bool Equals(object obj)
 		{
-			KnownNetwork wlanSettings2 = obj as KnownNetwork;
-			if (wlanSettings2 == null)
+			KnownNetwork otherNetwork = obj as KnownNetwork;
+			if (otherNetwork == null)
 			{
 				return false;
 			}
 
 			// Equality uses name and MAC; GetHashCode uses the MAC, so equal networks hash alike.
-			if (wlanSettings2.Name == Name &&
-				_macAddress.Equals(wlanSettings2.MacAddress))
+			if (otherNetwork.Name == Name &&
+				_macAddress.Equals(otherNetwork.MacAddress))
 			{
 				return true;
 			}
@@ -336,9 +336,9 @@ namespace WelnoLin
 			_authenticationMode = (AuthenticationMode)reader.ReadInt32();
 			_infrastructureMode = (InfrastructureMode)reader.ReadInt32();
 			_wepStatus = (WepStatus)reader.ReadInt32();
-			int nameLenght = reader.ReadInt32();
+			int nameLength = reader.ReadInt32();
 			byte[] tempArray = reader.ReadBytes(32);
-			_name = Encoding.ASCII.GetString(tempArray, 0, nameLenght);
+			_name = Encoding.ASCII.GetString(tempArray, 0, nameLength);
 
 
 			_macAddress = new MacAddress(reader.ReadBytes(6));

@@ -162,10 +162,10 @@ namespace WelnoLin
 				// Copy memory from the interface entry to native storage
 				Marshal.StructureToPtr(rawInterfaceEntry, pRawInterfaceEntry, false);
 
-				InterfaceFlags nif;
+				InterfaceFlags outFlags;
 				// The name must already be marshalled into native storage, because the query fills
 				// the rest of the same block in place.
-				if (NativeWin32.WzcQueryInterface(null, InterfaceFlags.All, pRawInterfaceEntry, out nif) !=
+				if (NativeWin32.WzcQueryInterface(null, InterfaceFlags.All, pRawInterfaceEntry, out outFlags) !=
 				    NativeWin32.ERROR_SUCCESS)
 				{
 					throw new InvalidOperationException("Failed to query WZC");
@@ -251,12 +251,12 @@ namespace WelnoLin
 				// Copy memory from the interface entry to native storage
 				Marshal.StructureToPtr(rawInterfaceEntry, pRawInterfaceEntry, false);
 
-				InterfaceFlags rdrSet;
+				InterfaceFlags outFlags;
 				if (NativeWin32.WzcSetInterface(
 					null, 
 					InterfaceFlags.PreferredList, 
 					pRawInterfaceEntry, 
-					out rdrSet) != NativeWin32.ERROR_SUCCESS)
+					out outFlags) != NativeWin32.ERROR_SUCCESS)
 				{
 					throw new InvalidOperationException("Failed to set WZC");
 				}
@@ -315,12 +315,12 @@ namespace WelnoLin
 				// Copy memory from the interface entry to native storage
 				Marshal.StructureToPtr(rawInterfaceEntry, pRawInterfaceEntry, false);
 
-				InterfaceFlags rdrSet;
+				InterfaceFlags outFlags;
 				if (NativeWin32.WzcSetInterface(
 					null, 
 					InterfaceFlags.PreferredList, 
 					pRawInterfaceEntry, 
-					out rdrSet) != NativeWin32.ERROR_SUCCESS)
+					out outFlags) != NativeWin32.ERROR_SUCCESS)
 				{
 					throw new InvalidOperationException("Failed to set WZC");
 				}
@@ -361,8 +361,8 @@ namespace WelnoLin
 				// Copy memory from the interface entry to native storage
 				Marshal.StructureToPtr(rawInterfaceEntry, pRawInterfaceEntry, false);
 
-				InterfaceFlags rdrSet;
-				if (NativeWin32.WzcRefreshInterface(null, flags, pRawInterfaceEntry, out rdrSet) !=
+				InterfaceFlags outFlags;
+				if (NativeWin32.WzcRefreshInterface(null, flags, pRawInterfaceEntry, out outFlags) !=
 				    NativeWin32.ERROR_SUCCESS)
 				{
 					throw new InvalidOperationException("Failed to refresh WZC");
@@ -462,10 +462,10 @@ namespace WelnoLin
 			try
 			{
 				Marshal.StructureToPtr(wzcContext, pContext, false);
-				uint contextVal2;
+				uint outFlags;
 				// Zero flags are passed as the query selector; the struct is copied in first so
 				// the service fills an initialized block.
-				if (NativeWin32.WzcQueryContext(null, 0x0, pContext, out contextVal2) != NativeWin32.ERROR_SUCCESS)
+				if (NativeWin32.WzcQueryContext(null, 0x0, pContext, out outFlags) != NativeWin32.ERROR_SUCCESS)
 				{
 					throw new InvalidOperationException("Failed to get WZC context");
 				}
