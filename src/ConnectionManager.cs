@@ -377,7 +377,7 @@ namespace WelnoLin
 
 			// The 128 passed here is the byte length of the socket address, not of the output
 			// text; capacity is the length of the StringBuilder (250).
-			int result = WSAAddressToString((uint)pointer, 128, IntPtr.Zero, stringbuilder, ref capacity);
+			int result = WSAAddressToString(pointer, 128, IntPtr.Zero, stringbuilder, ref capacity);
 
 			if (result != 0)
 				throw new ApplicationException("WSAAddressToString call failed");

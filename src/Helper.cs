@@ -13,8 +13,7 @@ namespace WelnoLin
 			sb.Append("[");
 			for (int pos = 0; pos < bytes.Length; pos++)
 			{
-				byte tempByte = bytes[pos];
-				sb.Append(string.Format("{0:X2}", tempByte));
+				sb.Append(string.Format("{0:X2}", bytes[pos]));
 				if (pos < bytes.Length - 1)
 				{
 					sb.Append(",");

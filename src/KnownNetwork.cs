@@ -241,11 +241,10 @@ namespace WelnoLin
 
 		public void AddStrengthSample(int strength, int maxSamples)
 		{
-			int value = strength;
 			// Values of -100 or lower and positive values are dropped; the queue is still trimmed
 			// below.
-			if (value > -100 && value <= 0)
-				_signalStrengthHistory.Enqueue((sbyte)value);
+			if (strength > -100 && strength <= 0)
+				_signalStrengthHistory.Enqueue((sbyte)strength);
 
 			// Dropping from the head keeps the newest maxSamples values; a maxSamples of zero or
 			// less empties the queue.
